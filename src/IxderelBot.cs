@@ -76,7 +76,7 @@ namespace ObneDor
                         else
                         {
                             message = e.Message.Text;
-                            response = Unirest.post("http://203.0.113.10:3001/support/telegram?username="
+                            response = Unirest.post((System.Environment.GetEnvironmentVariable("SUPPORT_URL") ?? "http://203.0.113.10:3001") + "/support/telegram?username="
                                 +System.Uri.EscapeDataString(e.Message.From.FirstName ?? "")+"&message="+System.Uri.EscapeDataString(message ?? "")+"&id_query="+e.Message.From.Id+"&email="+System.Uri.EscapeDataString(email ?? "")).asString();
                             // Once the message is sent, isStart and isEmail stay as they are, so
                             // each later text from any user is posted again with the same stored
@@ -187,7 +187,7 @@ namespace ObneDor
                             // Each value is escaped on its own, so an "&" or "=" in the name,
                             // message or e-mail cannot break the query string; the numeric id is
                             // added without escaping.
-                            response = Unirest.post("http://203.0.113.10:3001/support/telegram?username="
+                            response = Unirest.post((System.Environment.GetEnvironmentVariable("SUPPORT_URL") ?? "http://203.0.113.10:3001") + "/support/telegram?username="
                                 + System.Uri.EscapeDataString(e.Message.From.FirstName ?? "") + "&message=" + System.Uri.EscapeDataString((string)data[e.Message.From.Id + "Message"] ?? "") + "&id_query=" +
                                 e.Message.From.Id + "&email=" + System.Uri.EscapeDataString((string)data[e.Message.From.Id + "Email"] ?? "")).asString();
                             // Removing every key for this user ends the flow, so text sent

@@ -78,9 +78,9 @@ namespace ObneDor
                             message = e.Message.Text;
                             response = Unirest.post((System.Environment.GetEnvironmentVariable("SUPPORT_URL") ?? "http://203.0.113.10:3001") + "/support/telegram?username="
                                 +System.Uri.EscapeDataString(e.Message.From.FirstName ?? "")+"&message="+System.Uri.EscapeDataString(message ?? "")+"&id_query="+e.Message.From.Id+"&email="+System.Uri.EscapeDataString(email ?? "")).asString();
-                            // Once the message is sent, isStart and isEmail stay as they are, so
-                            // each later text from any user is posted again with the same stored
-                            // e-mail.
+                            // Once the message is sent, the flow ends, so later text is ignored
+                            // until the next /start.
+                            isStart = false;
                             bot.SendTextMessageAsync(e.Message.Chat.Id, "Спасибо, ваше сообщение отправленно!").Wait();
                             bot.SendTextMessageAsync(e.Message.Chat.Id, "Чтобы отправить новый запрос, нажмите /start");
                             System.Console.WriteLine(response.Body.ToString());

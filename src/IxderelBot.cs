@@ -131,7 +131,7 @@ namespace ObneDor
 
         private void Bot_OnMessage(object sender, MessageEventArgs e)
         {
-            // Guarantees the isStart entry exists before line 146 unboxes it, since a missing key
+            // Guarantees the isStart entry exists before it is unboxed below, since a missing key
             // would yield null and the bool cast would throw for a user who never sent /start.
             if (!data.ContainsKey(e.Message.From.Id + "isStart")) data.Add(e.Message.From.Id + "isStart", false);
             // Nothing in this class ever stores a "name" entry, so this line prints an empty
